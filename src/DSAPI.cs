@@ -220,10 +220,10 @@ public class DSAPI
         if (info.Accounts == null || info.Accounts.Count == 0)
             return;
 
-        UserInfo.Account def_account = null;
+        OAuth.UserInfo.Account def_account = null;
         // The first account marked default wins; if none is marked, the first account in the list
         // is used. An empty list returned earlier, so def_account is never null past this loop.
-        foreach (UserInfo.Account account in info.Accounts)
+        foreach (OAuth.UserInfo.Account account in info.Accounts)
         {
             if (string.Compare(account.IsDefault, "true", ignoreCase: true) == 0)
             {
@@ -561,7 +561,7 @@ public class DSAPI
         }
         DSConfig.ApiClient.Configuration.AddDefaultHeader("X-DocuSign-Authentication", authHeader);
 
-        AuthenticationApi authApi = new AuthenticationApi(DSConfig.ApiClient);
+        AuthenticationApi authApi = new AuthenticationApi(DSConfig.ApiClient.Configuration);
 
         LoginInformation loginInfo;
         try
@@ -610,7 +610,7 @@ public class DSAPI
         envDef.Status = status;
 
         // create the envelope
-        EnvelopeSummary envelopeSummary = new EnvelopesApi(DSConfig.ApiClient).CreateEnvelope(DSConfig.AccountId, envDef);
+        EnvelopeSummary envelopeSummary = new EnvelopesApi(DSConfig.ApiClient.Configuration).CreateEnvelope(DSConfig.AccountId, envDef);
         // The envelope id is remembered so that CreateEmbeddedConsoleView can open this envelope
         // later.
         DSConfig.EnvelopeId = envelopeSummary.EnvelopeId;
@@ -626,7 +626,7 @@ public class DSAPI
 
         viewRequest.ReturnUrl = DSConfig.ReturnUrl;
 
-        var senderView = new EnvelopesApi(DSConfig.ApiClient).CreateSenderView(DSConfig.AccountId, envelopeSummary.EnvelopeId, viewRequest);
+        var senderView = new EnvelopesApi(DSConfig.ApiClient.Configuration).CreateSenderView(DSConfig.AccountId, envelopeSummary.EnvelopeId, viewRequest);
 
         return senderView.Url;
     }
@@ -676,7 +676,7 @@ public class DSAPI
         envDef.Status = status;
 
         // Send the signature request
-        EnvelopeSummary envelopeSummary = new EnvelopesApi(DSConfig.ApiClient).CreateEnvelope(DSConfig.AccountId, envDef);
+        EnvelopeSummary envelopeSummary = new EnvelopesApi(DSConfig.ApiClient.Configuration).CreateEnvelope(DSConfig.AccountId, envDef);
         Log.TraceEvent(TraceEventType.Verbose, LogID, " EnvelopeSummary created, id: " + envelopeSummary?.EnvelopeId);
 
         DSConfig.EnvelopeId = envelopeSummary.EnvelopeId;
@@ -694,7 +694,7 @@ public class DSAPI
         Log.TraceEvent(TraceEventType.Verbose, LogID, "EnvelopeSummary created");
 
         // Obtain the URL of the UI to embed:
-        var dApi = new EnvelopesApi(DSConfig.ApiClient);
+        var dApi = new EnvelopesApi(DSConfig.ApiClient.Configuration);
         Log.TraceEvent(TraceEventType.Verbose, LogID, "EnvelopesApi created");
 
         RecipientViewRequest viewOptions = new RecipientViewRequest()
@@ -719,7 +719,7 @@ public class DSAPI
 
     private string CreateEmbeddedConsoleView()
     {
-        var envelopesApi = new EnvelopesApi(DSConfig.ApiClient);
+        var envelopesApi = new EnvelopesApi(DSConfig.ApiClient.Configuration);
 
         ConsoleViewRequest consoleViewRequest = new ConsoleViewRequest();
         // Uses the envelope created most recently by this instance; if none was created,
