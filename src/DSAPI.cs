@@ -247,9 +247,10 @@ public class DSAPI
         };
 
         // Later SDK calls go to the account's own base URI, not to the BaseUrl chosen at
-        // construction, so this must run before any envelope call.
+        // construction, so this must run before any envelope call. SetBasePath would not change
+        // the URL that the client calls, so a new ApiClient is made on that path.
         string domain = def_account.BaseUri + "/restapi";
-        apiClient.SetBasePath(domain);
+        DSConfig.ApiClient = apiClient = new ApiClient(domain);
 
         // Set the DocuSign platform Authentication information
         apiClient.Configuration.AccessToken = accessToken;
@@ -336,9 +337,7 @@ public class DSAPI
         {
             int start = ex.Message.IndexOf('{');
             int end = ex.Message.LastIndexOf('}');
-            // end > 0 rather than end > start: a message like "} {" passes this check and makes
-            // Substring throw, which is not caught here.
-            if (start >= 0 && end > 0)
+            if (start >= 0 && end > start)
             {
                 // The extracted span is wrapped in brackets so JArray.Parse accepts it, and the
                 // loop below treats every element as a JObject. Text with no braces, or with a
@@ -577,16 +576,16 @@ public class DSAPI
         // Here we quietly iterate all logis accounts and try to get information about default. 
         foreach( var acc in loginInfo.LoginAccounts )
         {
-            // Takes the first account marked default or, while no account is selected yet, the
-            // first account at all. AccountId is derived from LoginAcc, which was cleared above,
-            // so the first account always matches.
+            // Takes the first account while no account is selected yet (AccountId is derived from
+            // LoginAcc, which was cleared above), and stops at the first account marked default.
             if (acc.IsDefault == "true" || DSConfig.AccountId == null)
             {
                 string cnt = acc.BaseUrl.Split(new string[] { "/v2" }, StringSplitOptions.RemoveEmptyEntries)[0];
                 DSConfig.ApiClient = new ApiClient(cnt);
 
                 DSConfig.LoginAcc = acc;
-                break;
+                if (acc.IsDefault == "true")
+                    break;
             }
         }
     }

@@ -56,6 +56,16 @@ public class OfflineTests
     }
 
     [Fact]
+    public void AnErrorTextWithAClosingBraceFirstIsGivenAsItIs()
+    {
+        var api = new DSAPI();
+        string missing = Path.Combine(Path.GetTempPath(), "a}b{c.pdf");
+        Assert.Equal("", api.CreateEmbeddedSendingViewUrl(missing, "Please sign"));
+        Assert.Equal((int)DSAPI.ErrorType.DocuSignOtherException, api.GetLastErrorType());
+        Assert.Contains(missing, api.GetLastDSErrorText());
+    }
+
+    [Fact]
     public void SetLogWritesTheFollowingCallsToTheFile()
     {
         var api = new DSAPI();

@@ -30,14 +30,13 @@ public class ServerTests : IClassFixture<StandIn>, IDisposable
     }
 
     [Fact]
-    public void LoginSelectsAnAccountAgainWithStoredCredentialsUntilLogout()
+    public void LoginSelectsTheDefaultAccountAgainWithStoredCredentialsUntilLogout()
     {
         var api = new DSAPI();
         Assert.Equal(1, api.Login("alex@example.com", "alex-secret"));
-        string account = api.GetLoginAccountId();
-        Assert.NotEqual("", account);
+        Assert.Equal(DefaultAccount, api.GetLoginAccountId());
         Assert.Equal(1, api.Login());
-        Assert.Equal(account, api.GetLoginAccountId());
+        Assert.Equal(DefaultAccount, api.GetLoginAccountId());
         Assert.Equal(1, api.Logout());
         Assert.Equal("", api.GetLoginAccountId());
     }
@@ -102,6 +101,17 @@ public class ServerTests : IClassFixture<StandIn>, IDisposable
             Assert.Contains(Path.GetFileName(document), page);
             Assert.Contains("https://app.example/done", page);
         }
+    }
+
+    [Fact]
+    public void ViewsAfterOAuthGoToTheAccountsBaseUri()
+    {
+        var api = SignInWithCode();
+        api.SetReturnUrl("https://app.example/done");
+        string page = StandIn.Get(api.CreateEmbeddedSigningViewUrl(document, "Please sign"));
+        Assert.Contains(Path.GetFileName(document), page);
+        api.UseRefreshToken(api.GetRefreshToken());
+        Assert.StartsWith("https://na4.docusign.net/", api.CreateEmbeddedConsoleViewUrl());
     }
 
     [Fact]
