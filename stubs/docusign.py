@@ -25,10 +25,10 @@ lock = threading.Lock()
 
 def make_certificate():
     cert, key = os.path.join(CERTS, "cert.pem"), os.path.join(CERTS, "key.pem")
-    if not os.path.exists(cert):
+    if not os.path.exists(cert):  # a subject of its own, so that Mono's store takes each new one
         os.makedirs(CERTS, exist_ok=True)
         subprocess.run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-days", "3650",
-                        "-keyout", key, "-out", cert, "-subj", "/CN=DocuSign stand-in",
+                        "-keyout", key, "-out", cert, "-subj", "/CN=DocuSign stand-in " + secrets.token_hex(4),
                         "-addext", "subjectAltName=DNS:*.docusign.com,DNS:*.docusign.net"],
                        check=True, stdout=subprocess.DEVNULL, stderr=subprocess.DEVNULL)
         subprocess.run(["cert-sync", "--user", cert], check=True, stdout=subprocess.DEVNULL)
