@@ -31,7 +31,8 @@ def make_certificate():
                         "-keyout", key, "-out", cert, "-subj", "/CN=DocuSign stand-in " + secrets.token_hex(4),
                         "-addext", "subjectAltName=DNS:*.docusign.com,DNS:*.docusign.net"],
                        check=True, stdout=subprocess.DEVNULL, stderr=subprocess.DEVNULL)
-        subprocess.run(["cert-sync", "--user", cert], check=True, stdout=subprocess.DEVNULL)
+    # cert-sync makes Mono's user store hold this certificate alone, whichever clone ran it last
+    subprocess.run(["cert-sync", "--user", cert], check=True, stdout=subprocess.DEVNULL)
     context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
     context.load_cert_chain(cert, key)
     return context
