@@ -127,7 +127,7 @@ class Handler(BaseHTTPRequestHandler):
                 client, secret = base64.b64decode(auth[6:]).decode().split(":", 1)
             except ValueError:
                 client, secret = None, None
-            if not auth.startswith("Basic ") or CLIENTS.get(client) != secret:
+            if not auth.startswith("Basic ") or client not in CLIENTS or CLIENTS[client] != secret:
                 raise ApiError(401, "invalid_client", "Unknown client or wrong secret.")
             form = {k: v[0] for k, v in parse_qs(self.body).items()}
             with lock:
