@@ -53,7 +53,9 @@ public class DSAPI
     /// <param name="logFile"> Path of trace file</param>
     public void SetLog(string logFile)
     {
-        // Reset old listeners
+        // Close and remove old listeners, so that an earlier log file is released
+        foreach (TraceListener listener in Log.Listeners)
+            listener.Close();
         Log.Listeners.Clear();
 
         if (!string.IsNullOrEmpty(logFile))
@@ -548,9 +550,8 @@ public class DSAPI
         // matches.
         DSConfig.LoginAcc = null;
 
-        // Credentials are joined into JSON by hand; a quote or backslash in the user name or
-        // password makes the header invalid JSON.
-        string authHeader = "{\"Username\":\"" + userName + "\", \"Password\":\"" + password + "\", \"IntegratorKey\":\"" + DSConfig.IntegratorKey + "\"}";
+        // Serialized so that a quote or backslash in the user name or password is escaped.
+        string authHeader = JsonConvert.SerializeObject(new { Username = userName, Password = password, IntegratorKey = DSConfig.IntegratorKey });
 
         // The header is removed first so that repeated logins replace the old credentials instead
         // of adding a second value.
@@ -659,8 +660,8 @@ public class DSAPI
         sgn.Email = login.Email;
         sgn.Name = login.UserName;
         sgn.RecipientId = "1";
-        // A UserId marks the signer as an embedded recipient. The same id, e-mail and recipient id
-        // must be given in the view request, or the recipient view is refused.
+        // A UserId marks the signer as an embedded recipient. The same id, name, e-mail and
+        // recipient id must be given in the view request, or the recipient view is refused.
         sgn.UserId = login.UserId;
         sgn.AutoNavigation = "true";
         Log.TraceEvent(TraceEventType.Verbose, LogID, " Signer created");
@@ -700,7 +701,7 @@ public class DSAPI
         {
             ReturnUrl = DSConfig.ReturnUrl,
             AuthenticationMethod = "password",
-            UserName = DSConfig.LoginAcc.Name,
+            UserName = DSConfig.LoginAcc.UserName,
             Email = DSConfig.LoginAcc.Email,
             UserId = DSConfig.LoginAcc.UserId,
             RecipientId = "1"

@@ -206,7 +206,8 @@ class Handler(BaseHTTPRequestHandler):
             return self.make_view(account, envelope, None, request)
         if parts[5] == "recipient":
             signer = next((s for s in envelope["signers"] if s.get("recipientId") == request.get("recipientId")
-                           and s.get("email") == request.get("email") and s.get("userId") == request.get("userId")), None)
+                           and s.get("email") == request.get("email") and s.get("userId") == request.get("userId")
+                           and s.get("name") == request.get("userName")), None)
             if envelope["status"] != "sent" or signer is None:
                 raise ApiError(400, "UNKNOWN_ENVELOPE_RECIPIENT",
                                "The recipient you have identified is not a valid recipient of the specified envelope.")

@@ -39,6 +39,8 @@ public class ServerTests : IClassFixture<StandIn>, IDisposable
         Assert.Equal(DefaultAccount, api.GetLoginAccountId());
         Assert.Equal(1, api.Logout());
         Assert.Equal("", api.GetLoginAccountId());
+        Assert.Equal(1, api.Login("sam@example.com", "sam \"quoted\" \\ secret"));
+        Assert.Equal("11111111-aaaa-4bbb-8ccc-000000000001", api.GetLoginAccountId());
     }
 
     [Fact]
