@@ -63,10 +63,10 @@ public class DSAPI
             // The global Trace.AutoFlush does not govern TraceSource listeners, so writes to this
             // file may still be buffered until the listener is flushed.
             System.Diagnostics.Trace.AutoFlush = true; 
-            TextWriterTraceListener list = new TextWriterTraceListener(logFile);
-            list.TraceOutputOptions = list.TraceOutputOptions | TraceOptions.DateTime | TraceOptions.ThreadId;
+            TextWriterTraceListener listener = new TextWriterTraceListener(logFile);
+            listener.TraceOutputOptions = listener.TraceOutputOptions | TraceOptions.DateTime | TraceOptions.ThreadId;
 
-            Log.Listeners.Add(list);
+            Log.Listeners.Add(listener);
             Log.Switch = new SourceSwitch("DSApiSwitch");
             Log.Switch.Level = SourceLevels.All;
         }
@@ -158,7 +158,7 @@ public class DSAPI
     }
 
     /// <summary>
-    /// Generates URL of login page, which redirects to URL with autorization code.
+    /// Generates URL of login page, which redirects to URL with authorization code.
     /// </summary>
     /// <returns>Login URL</returns>
     public string GetLoginUrl(string redirectUrl, string state)
@@ -298,13 +298,12 @@ public class DSAPI
 
         // The Bearer header is added to the shared default configuration on every call, so each
         // refresh adds another token header there.
-        OAuthToken tokn = JsonConvert.DeserializeObject<OAuthToken>(response);
-        string okn = "Bearer " + tokn.access_token;
-        conf.AddDefaultHeader("Authorization", okn);
+        OAuthToken token = JsonConvert.DeserializeObject<OAuthToken>(response);
+        conf.AddDefaultHeader("Authorization", "Bearer " + token.access_token);
 
         Log.TraceEvent(TraceEventType.Verbose, LogID, "GetToken out");
 
-        return tokn;
+        return token;
     }
 
     /// <summary>
@@ -345,10 +344,10 @@ public class DSAPI
                 // loop below treats every element as a JObject. Text with no braces, or with a
                 // closing brace only before the first opening one, is skipped. A parse failure is
                 // swallowed so the plain message is used instead.
-                string rp = "[" + ex.Message.Substring(start, end - start + 1) + "]";
+                string json = "[" + ex.Message.Substring(start, end - start + 1) + "]";
                 try
                 {
-                    var data = JArray.Parse(rp);
+                    var data = JArray.Parse(json);
                     foreach (JObject j in data)
                     {
                         foreach (var prop in j)
@@ -574,15 +573,15 @@ public class DSAPI
             return;
         }
 
-        // Here we quietly iterate all logis accounts and try to get information about default. 
+        // Here we quietly iterate all login accounts and try to get information about default. 
         foreach( var acc in loginInfo.LoginAccounts )
         {
             // Takes the first account while no account is selected yet (AccountId is derived from
             // LoginAcc, which was cleared above), and stops at the first account marked default.
             if (acc.IsDefault == "true" || DSConfig.AccountId == null)
             {
-                string cnt = acc.BaseUrl.Split(new string[] { "/v2" }, StringSplitOptions.RemoveEmptyEntries)[0];
-                DSConfig.ApiClient = new ApiClient(cnt);
+                string basePath = acc.BaseUrl.Split(new string[] { "/v2" }, StringSplitOptions.RemoveEmptyEntries)[0];
+                DSConfig.ApiClient = new ApiClient(basePath);
 
                 DSConfig.LoginAcc = acc;
                 if (acc.IsDefault == "true")
@@ -653,23 +652,23 @@ public class DSAPI
         envDef.Documents.Add(doc);
         Log.TraceEvent(TraceEventType.Verbose, LogID, " Document added");
 
-        // Add a recipient to sign the documeent
-        Signer sgn = new Signer();
+        // Add a recipient to sign the document
+        Signer signer = new Signer();
         // The signer places their own fields, since the envelope defines no tabs.
-        sgn.RecipientSuppliesTabs = "true";
-        sgn.Email = login.Email;
-        sgn.Name = login.UserName;
-        sgn.RecipientId = "1";
+        signer.RecipientSuppliesTabs = "true";
+        signer.Email = login.Email;
+        signer.Name = login.UserName;
+        signer.RecipientId = "1";
         // A UserId marks the signer as an embedded recipient. The same id, name, e-mail and
         // recipient id must be given in the view request, or the recipient view is refused.
-        sgn.UserId = login.UserId;
-        sgn.AutoNavigation = "true";
+        signer.UserId = login.UserId;
+        signer.AutoNavigation = "true";
         Log.TraceEvent(TraceEventType.Verbose, LogID, " Signer created");
 
         // Add the recipient to the envelope object
         envDef.Recipients = new Recipients();
         envDef.Recipients.Signers = new List<Signer>();
-        envDef.Recipients.Signers.Add(sgn);
+        envDef.Recipients.Signers.Add(signer);
         Log.TraceEvent(TraceEventType.Verbose, LogID, " Signer added");
 
         // Request that the envelope be sent by setting |status| to "sent".
@@ -694,7 +693,7 @@ public class DSAPI
         Log.TraceEvent(TraceEventType.Verbose, LogID, "EnvelopeSummary created");
 
         // Obtain the URL of the UI to embed:
-        var dApi = new EnvelopesApi(DSConfig.ApiClient.Configuration);
+        var envelopesApi = new EnvelopesApi(DSConfig.ApiClient.Configuration);
         Log.TraceEvent(TraceEventType.Verbose, LogID, "EnvelopesApi created");
 
         RecipientViewRequest viewOptions = new RecipientViewRequest()
@@ -708,7 +707,7 @@ public class DSAPI
         };
         Log.TraceEvent(TraceEventType.Verbose, LogID, "RecipientViewRequest created");
 
-        var viewUrl = dApi.CreateRecipientView(DSConfig.AccountId, envelopeSummary.EnvelopeId,
+        var viewUrl = envelopesApi.CreateRecipientView(DSConfig.AccountId, envelopeSummary.EnvelopeId,
             viewOptions);
         Log.TraceEvent(TraceEventType.Verbose, LogID, "RecipientView created");
 
