@@ -62,7 +62,7 @@ public class DSAPI
         {
             // The global Trace.AutoFlush does not govern TraceSource listeners, so writes to this
             // file may still be buffered until the listener is flushed.
-            System.Diagnostics.Trace.AutoFlush = true; 
+            Trace.AutoFlush = true; 
             TextWriterTraceListener listener = new TextWriterTraceListener(logFile);
             listener.TraceOutputOptions = listener.TraceOutputOptions | TraceOptions.DateTime | TraceOptions.ThreadId;
 
@@ -402,7 +402,7 @@ public class DSAPI
             if (string.IsNullOrEmpty(text))
                 return "";
             else
-                return System.Convert.ToBase64String(System.Security.Cryptography.ProtectedData.Protect(System.Text.Encoding.Unicode.GetBytes(text), null, DataProtectionScope.CurrentUser));
+                return Convert.ToBase64String(ProtectedData.Protect(Encoding.Unicode.GetBytes(text), null, DataProtectionScope.CurrentUser));
         }
         catch
         { }
@@ -423,8 +423,8 @@ public class DSAPI
                 return "";
             else
             {
-                byte[] b = System.Security.Cryptography.ProtectedData.Unprotect(System.Convert.FromBase64String(protectedText), null, DataProtectionScope.CurrentUser);
-                return System.Text.Encoding.Unicode.GetString(b);
+                byte[] b = ProtectedData.Unprotect(Convert.FromBase64String(protectedText), null, DataProtectionScope.CurrentUser);
+                return Encoding.Unicode.GetString(b);
             }
         }
         catch
@@ -597,7 +597,7 @@ public class DSAPI
         envDef.EmailSubject = emailSubject;
 
         Document doc = new Document();
-        doc.DocumentBase64 = System.Convert.ToBase64String(fileBytes);
+        doc.DocumentBase64 = Convert.ToBase64String(fileBytes);
         doc.Name = Path.GetFileName(filePath);
         // One document with a fixed id; the sender view adds recipients and tabs.
         doc.DocumentId = "1";
@@ -642,7 +642,7 @@ public class DSAPI
 
         // Add a document to the envelope
         Document doc = new Document();
-        doc.DocumentBase64 = System.Convert.ToBase64String(fileBytes);
+        doc.DocumentBase64 = Convert.ToBase64String(fileBytes);
         doc.Name = Path.GetFileName(filePath);
         doc.DocumentId = "1";
         Log.TraceEvent(TraceEventType.Verbose, LogID, " Document created");

@@ -84,8 +84,8 @@ public class DSConfig
         Config conf = new Config();
         try
         {
-            var loc = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            var configFile = System.IO.Path.Combine(Path.GetDirectoryName(loc), "dsapi.config.xml");
+            var loc = Assembly.GetExecutingAssembly().Location;
+            var configFile = Path.Combine(Path.GetDirectoryName(loc), "dsapi.config.xml");
             if (File.Exists(configFile))
             {
                 using (StreamReader sr = new StreamReader(configFile))
